@@ -23,7 +23,7 @@ namespace JalreNia
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new FrmJalreNia());
+            Application.Run(new AutoUpdated());
 
             // stop listening for external show-first-instance requests, and exit
             SingleInstance.Stop();

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace JalreNia
 {
-    public class TextLog
+    public class ErrorLogger
     {
         /// <summary>
         /// The folder sits beside the executable, so the process needs write access there.
@@ -20,7 +20,7 @@ namespace JalreNia
         private string previouserrorlog;
 
 
-        public TextLog()
+        public ErrorLogger()
         {
             try
             {
@@ -102,7 +102,7 @@ namespace JalreNia
             }
         }
 
-        public void WriteErrorlog(string Subroutine, string Description, string Source, string Comment)
+        public void WriteToErrorLog(string Subroutine, string Description, string Source, string Comment)
         {
             try
             {
