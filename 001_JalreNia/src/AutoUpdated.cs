@@ -29,6 +29,7 @@ namespace JalreNia
         public AutoUpdated()
         {
             InitializeComponent();
+            notifyAutoUpdate.Icon = this.Icon;
             notifyAutoUpdate.Visible = false;
             if (clsinfo.outReadInit == "Sucess" && clsinfo.outReadSQLInfo == "Sucess")
             {
@@ -211,6 +212,12 @@ namespace JalreNia
         }
         private void AutoUpdated_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                this.ShowInTaskbar = false;
+                notifyAutoUpdate.Visible = true;
+            }
             this.Hide();
         }
         private const string uflag = "500";
@@ -2555,11 +2562,35 @@ namespace JalreNia
 
         private bool RunOnStartup(string AppTitle, string AppPath)
         {
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
+                {
+                    key.SetValue(AppTitle, AppPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                Errorlog.WriteToErrorLog("RunOnStartup", ex.Message, ex.StackTrace, ex.Source);
+                return false;
+            }
             return true;
         }
 
         private bool RemoveFromStartup(string AppTitle, string AppPath = null)
         {
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
+                {
+                    key.DeleteValue(AppTitle, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                Errorlog.WriteToErrorLog("RemoveFromStartup", ex.Message, ex.StackTrace, ex.Source);
+                return false;
+            }
             return true;
         }
 
@@ -2613,7 +2644,7 @@ namespace JalreNia
             }
         }
 
-        private void openToolStripMenuItem_Click(object sender, EventArgs e)
+        internal void openToolStripMenuItem_Click(object sender, EventArgs e)
         {
             notifyAutoUpdate.Visible = false;
             this.ShowInTaskbar = true;
