@@ -169,12 +169,12 @@ namespace ObveVo
                 // removed, even though the process runs elevated.
                 string startupFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Startup);
                 string appLink2 = "";
-                DirectoryInfo dir = new DirectoryInfo(startupFolder);
 
                 // Any failure to list the Startup folder is swallowed with no message. The run
                 // then goes on to the process step.
                 try
                 {
+                    DirectoryInfo dir = new DirectoryInfo(startupFolder);
                     bool check = false;
                     // The match is a substring test on the file name, so every file containing the
                     // marker is deleted, whatever its extension. check stays false unless at least
