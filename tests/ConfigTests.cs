@@ -14,7 +14,9 @@ namespace JalreNia.Tests
         [Fact]
         public void TheWindowStartsInTcpModeWithItsReceiverOnTheConfiguredPort()
         {
-            Assert.Contains("Chờ nhận file cập nhật từ ApiGaldevioCloud", station.Info);
+            string events = File.ReadAllText(station.Root + "/CHXDTCTY/GaldevioGateway/TankPumpInventory/Log/Eventlog.dat");
+            Assert.Contains("GaldevioUpdated: JalreNia:GaldevioUpdated with tcp;", events);
+            Assert.Contains("GaldevioUpdated: Start listen, receive file from Egas;tcp", events);
             Assert.Equal("RECEIVED", station.Send("hello.txt", new byte[] { 104, 105 }));
         }
 

@@ -139,6 +139,14 @@ namespace JalreNia.Tests
             Directory.Delete(Root, true);
         }
 
+        /// <summary>Waits for the message box of that caption and clicks its button.</summary>
+        public void ClickInMessageBox(string caption, string button)
+        {
+            Form box = null;
+            WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == caption)) != null, 10, "no message box " + caption);
+            box.Invoke(new Action(() => box.Controls.OfType<Button>().First(b => b.Text == button).PerformClick()));
+        }
+
         public static string Sh(string command)
         {
             var start = new System.Diagnostics.ProcessStartInfo("/bin/sh", "-c \"" + command.Replace("\"", "\\\"") + "\"")

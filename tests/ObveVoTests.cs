@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+namespace JalreNia.Tests
+{
+    [Collection("station")]
+    public class ObveVoTests
+    {
+        readonly Station station;
+        public ObveVoTests(Station station) { this.station = station; }
+
+        static string Run(string command)
+        {
+            return Station.Sh(command + " " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObveVo.exe") + " < /dev/null 2>&1");
+        }
+
+        [Fact]
+        public void AsRootItRemovesTheStartUpValueAndClosesTheProcess()
+        {
+            string dir = Path.Combine(station.Root, "bin");
+            Directory.CreateDirectory(dir);
+            File.Copy("/bin/sleep", Path.Combine(dir, "AutoSendMail"));
+            Station.Sh("chmod +x " + dir + "/AutoSendMail");
+            using (Process mail = Process.Start(Path.Combine(dir, "AutoSendMail"), "60"))
+            {
+                Assert.True((bool)station.Call("RunOnStartup", "AutoSendMail", station.Root + "/CHXDTCTY\\AutoSendMail\\AutoSendMail.exe"));
+
+                string output = Run("mono");
+
+                Assert.Contains("Delete AutoSendMail Startup Registry Sucess", output);
+                Assert.Contains("AutoSendMail Process Kill Sucess", output);
+                Assert.Contains("GALDEVIO_DB_Clean Process Not Exist", output);
+                Assert.True(mail.WaitForExit(5000));
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
+                    Assert.Null(key.GetValue("AutoSendMail"));
+            }
+        }
+
+        [Fact]
+        public void WithoutTheAdministratorRoleItOnlyAsksForIt()
+        {
+            string output = Run("runuser -u nobody -- mono");
+            Assert.Contains("Yeu cau khoi đong voi quyen Admintrator!!!", output);
+            Assert.DoesNotContain("Start Close Application", output);
+        }
+    }
+}
