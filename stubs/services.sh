@@ -9,11 +9,16 @@ here=$(cd "$(dirname "$0")" && pwd)
 run="$here/../.stubs-run"
 export SQL_STANDIN_PORT=${SQL_STANDIN_PORT:-14330}
 kdc_port=${KDC_PORT:-17088}
+mkdir -p "$run"
+if (exec 3<>"/dev/tcp/127.0.0.1/$SQL_STANDIN_PORT") 2>/dev/null; then
+    # Already running for another command (a second start of the updater): use them as they are.
+    export KRB5_CONFIG="$run/krb5/krb5.conf" KRB5_KDC_PROFILE="$run/krb5/kdc.conf" KRB5CCNAME="FILE:$run/krb5/ccache"
+    exec "$@"
+fi
 if [ -z "${SQL_STANDIN_DATA:-}" ]; then
     export SQL_STANDIN_DATA="$run/db"
     rm -rf "$SQL_STANDIN_DATA"
 fi
-mkdir -p "$run"
 . "$here/krb5.sh" "$run/krb5" "$kdc_port" "$SQL_STANDIN_PORT"
 python3 "$here/sqlserver.py" --port "$SQL_STANDIN_PORT" --data "$SQL_STANDIN_DATA" > "$run/sqlserver.log" 2>&1 &
 sql_pid=$!
