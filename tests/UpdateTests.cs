@@ -66,6 +66,33 @@ namespace JalreNia.Tests
         }
 
         [Fact]
+        public void KtmsFilesAreCopiedAfterTheS3MGrantAndRolledBackWhenItsServiceDoesNotRun()
+        {
+            string installed = station.Root + "/CHXDTCTY/KTMS/KTMS.exe";
+            File.WriteAllText(installed, "old");
+            File.SetLastWriteTime(installed, DateTime.Now.AddDays(-2));
+            byte[] package;
+            using (var zip = new ZipFile())
+            using (var stream = new MemoryStream())
+            {
+                zip.AddEntry("KTMS/KTMS.exe", "new version of KTMS");
+                zip.Save(stream);
+                package = stream.ToArray();
+            }
+            station.Sql("UPDATE MD.Sysparams SET SysValue = '99' WHERE C = 'UpdatedProgress'");
+            Assert.Equal("RECEIVED", station.Send("GaldevioUpdate.zip", package));
+            Station.WaitFor(() => station.Flag == "91", 30, "the updater did not ask Egas for the S3M update");
+
+            station.Sql("UPDATE MD.Sysparams SET SysValue = '93' WHERE C = 'UpdatedProgress'");
+            string events = station.Root + "/CHXDTCTY/GaldevioGateway/TankPumpInventory/Log/Eventlog.dat";
+            Station.WaitFor(() => File.ReadAllText(events).Contains("Lỗi khi cập nhật KTMS;Rolback"), 30, "the KTMS update did not end");
+            Assert.Contains("Copy file KTMS;1st", File.ReadAllText(events));
+            Assert.Equal("old", File.ReadAllText(installed));
+            Assert.False(File.Exists(installed + "_bak"));
+            Assert.Equal("97", station.Flag);
+        }
+
+        [Fact]
         public void TheManualUpdateInstallsTheLastPackageWithoutEgas()
         {
             station.Sql("UPDATE MD.Sysparams SET SysValue = '99' WHERE C = 'UpdatedProgress'");
