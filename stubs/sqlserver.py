@@ -144,47 +144,29 @@ def read_param(r):
     raise ValueError("parameter type 0x%02X is not supported by this stand-in" % tds_type)
 
 
-def column_type(values):
-    sample = next((v for v in values if v is not None), None)
-    if isinstance(sample, int) and all(v is None or -2**31 <= v < 2**31 for v in values):
-        return "int"
-    if isinstance(sample, int):
-        return "bigint"
-    if isinstance(sample, float):
-        return "float"
-    return "nvarchar"
+def is_int_column(values):
+    """INT where every value is a 32-bit integer or NULL; any other column goes as NVARCHAR(MAX) text."""
+    return any(v is not None for v in values) and all(
+        v is None or (isinstance(v, int) and -2**31 <= v < 2**31) for v in values)
 
 
 def result_set(description, rows):
     columns = list(zip(*rows)) if rows else [[] for _ in description]
-    kinds = [column_type(values) for values in columns]
+    ints = [is_int_column(values) for values in columns]
     out = bytearray(b"\x81" + struct.pack("<H", len(description)))
-    for column, kind in zip(description, kinds):
+    for column, is_int in zip(description, ints):
         out += struct.pack("<IH", 0, 0x0001)
-        if kind == "int":
-            out += b"\x26\x04"
-        elif kind == "bigint":
-            out += b"\x26\x08"
-        elif kind == "float":
-            out += b"\x6D\x08"
-        else:
-            out += b"\xE7\xFF\xFF" + COLLATION
+        out += b"\x26\x04" if is_int else b"\xE7\xFF\xFF" + COLLATION
         out += b_varchar(column[0])
     for row in rows:
         out += b"\xD1"
-        for value, kind in zip(row, kinds):
-            if kind in ("int", "bigint", "float"):
-                size = 8 if kind != "int" else 4
-                if value is None:
-                    out += b"\x00"
-                elif kind == "float":
-                    out += bytes([8]) + struct.pack("<d", value)
-                else:
-                    out += bytes([size]) + int(value).to_bytes(size, "little", signed=True)
+        for value, is_int in zip(row, ints):
+            if is_int:
+                out += b"\x00" if value is None else b"\x04" + struct.pack("<i", value)
             elif value is None:
                 out += struct.pack("<Q", 0xFFFFFFFFFFFFFFFF)
             else:
-                data = (value.decode("latin-1") if isinstance(value, bytes) else str(value)).encode("utf-16-le")
+                data = str(value).encode("utf-16-le")
                 out += struct.pack("<QI", len(data), len(data)) + data if data else struct.pack("<Q", 0)
                 out += struct.pack("<I", 0)
     return bytes(out)
