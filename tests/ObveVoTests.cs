@@ -42,9 +42,18 @@ namespace JalreNia.Tests
         [Fact]
         public void WithoutTheAdministratorRoleItOnlyAsksForIt()
         {
-            string output = Run("runuser -u nobody -- mono");
-            Assert.Contains("Yeu cau khoi đong voi quyen Admintrator!!!", output);
-            Assert.DoesNotContain("Start Close Application", output);
+            // A copy in a new folder under the system's temp folder, so that nobody can read it
+            // wherever the checkout lies.
+            string dir = Path.Combine(Path.GetTempPath(), "obvevo-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObveVo.exe"), Path.Combine(dir, "ObveVo.exe"));
+                string output = Station.Sh("chmod -R a+rX " + dir + " && cd " + dir + " && runuser -u nobody -- mono ObveVo.exe < /dev/null 2>&1");
+                Assert.Contains("Yeu cau khoi đong voi quyen Admintrator!!!", output);
+                Assert.DoesNotContain("Start Close Application", output);
+            }
+            finally { Directory.Delete(dir, true); }
         }
     }
 }
