@@ -42,8 +42,8 @@ namespace JalreNia.Tests
         [Fact]
         public void WithoutTheAdministratorRoleItOnlyAsksForIt()
         {
-            // A copy in a new folder under the system's temp folder, so that nobody can read it
-            // wherever the checkout lies.
+            // A copy in a new folder under the system's temp folder, which the user nobody can
+            // read wherever the checkout lies.
             string dir = Path.Combine(Path.GetTempPath(), "obvevo-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
