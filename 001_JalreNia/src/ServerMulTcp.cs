@@ -17,6 +17,7 @@ namespace JalreNia
 
       public static string path;
       public static int a;
+      [ThreadStatic]
       private static string fName;
 
       private ClsAppInfo clsInfo = new ClsAppInfo();
@@ -82,7 +83,8 @@ namespace JalreNia
          }
       }
 
-      public static string MessageCurrent = "";
+      [ThreadStatic]
+      public static string MessageCurrent;
       public static bool receiveFromEgas = false;
 
       public void HandleDeivce(Object obj)
@@ -112,13 +114,14 @@ namespace JalreNia
                   receivedBytesCt = receivedBytes.ToArray();
                   int bytesReceived = receivedBytesCt.Length;
                   bool a = true;
-                  int nameLen = BitConverter.ToInt32(receivedBytesCt, 0);
+                  int nameLen = bytesReceived >= 4 ? BitConverter.ToInt32(receivedBytesCt, 0) : 0;
+                  bool headerReceived = bytesReceived >= 4 + nameLen + 4;
 
-                  fName = Encoding.ASCII.GetString(receivedBytesCt, 4, nameLen);
+                  fName = headerReceived ? Encoding.ASCII.GetString(receivedBytesCt, 4, nameLen) : "";
 
-                  int dataLen = BitConverter.ToInt32(receivedBytesCt, 4 + nameLen);
+                  int dataLen = headerReceived ? BitConverter.ToInt32(receivedBytesCt, 4 + nameLen) : 0;
 
-                  if ((dataLen == bytesReceived - 4 - nameLen - 4))
+                  if (headerReceived && (dataLen == bytesReceived - 4 - nameLen - 4))
                   {
                      received = true;
                      if (!IsPlainFileName(fName))
@@ -143,19 +146,27 @@ namespace JalreNia
                      }
                      if (a)
                      {
-                        BinaryWriter writer = new BinaryWriter(File.Open(path + "/" + fName, FileMode.Append));
-                        writer.Write(receivedBytesCt, 4 + nameLen + 4, dataLen);
-                        writer.Close();
+                        using (BinaryWriter writer = new BinaryWriter(File.Open(path + "/" + fName, FileMode.Append)))
+                        {
+                           writer.Write(receivedBytesCt, 4 + nameLen + 4, dataLen);
+                        }
                         if (fName == clsInfo.outstrFileDownload)
                         {
                            if (CopyFile(path + "\\" + fName , clsInfo.outresourceDownloadHandle))
                            {
                               if (deletefile(clsInfo.outresourceDownloadHandle + clsInfo.outstrFileUpdated))
                               {
-                                 Rename(clsInfo.outresourceDownloadHandle + fName, clsInfo.outresourceDownloadHandle + clsInfo.outstrFileUpdated);
-                                 MessageCurrent = "RECEIVED";
-                                 receiveFromEgas = true;
-                                 Eventlog.WriteToEventlog("Receive File Update from Egas Success", "tcp", "", false);
+                                 if (Rename(clsInfo.outresourceDownloadHandle + fName, clsInfo.outresourceDownloadHandle + clsInfo.outstrFileUpdated))
+                                 {
+                                    MessageCurrent = "RECEIVED";
+                                    receiveFromEgas = true;
+                                    Eventlog.WriteToEventlog("Receive File Update from Egas Success", "tcp", "", false);
+                                 }
+                                 else
+                                 {
+                                    Eventlog.WriteToEventlog("Receive File Update from Egas Fail", "tcp", "", false);
+                                    MessageCurrent = "FAIL";
+                                 }
                               }
                               else
                               {
@@ -284,6 +295,10 @@ namespace JalreNia
             if (File.Exists(path1) && Directory.Exists(path2))
             {
                File.Copy(path1, path1.Replace(path1, path2 + Path.GetFileName(path1)), true);
+            }
+            else
+            {
+               myResult = false;
             }
             
          }
