@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts GaldevioUpdated on this machine: builds it, lays out a small station in station/
 # (the folders that sample/init.txt names, under station/ instead of C:\), and runs it under
-# Mono with the stand-ins of stubs/ (SQL Server and its Kerberos realm, IIS).
+# Mono with the stand-ins of stubs/ (SQL Server, IIS).
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 st="$root/station"

@@ -3,14 +3,15 @@
 
 It speaks the part of TDS 7.4 that the updater's System.Data.SqlClient calls use, on 127.0.0.1,
 and hands the SQL to SQLite, which does the real work:
-  PRELOGIN (no encryption), LOGIN7 (SQL and integrated logins, not checked), SQL batches, and
+  PRELOGIN (no encryption), LOGIN7 (the one SQL login of --login; integrated logins are refused,
+  as for a Windows account without rights on the database), SQL batches, and
   RPC sp_executesql with NVARCHAR and INT parameters; result sets, row counts, and SQLite's
   errors as ERROR tokens.
 The schemas (MD, CHXD) are SQLite databases attached under those names, in the data folder.
 A new data folder is made from the schema file (CREATE SCHEMA becomes ATTACH; GO ends a batch).
 Only 'TOP n' is rewritten (to LIMIT n); getdate() is registered.
 
-    python3 sqlserver.py --port 14330 --data DIR [--schema 001_JalreNia/db/schema.sql]
+    python3 sqlserver.py --port 14330 --data DIR [--schema 001_JalreNia/db/schema.sql] [--login sa:station]
 """
 import argparse
 import datetime
@@ -176,8 +177,8 @@ def done_token(token, status, count):
     return bytes([token]) + struct.pack("<HHQ", status, 0, count)
 
 
-def error_token(message):
-    body = struct.pack("<IBB", 50000, 1, 16) + us_varchar(message) + b_varchar("sqlserver-standin") + b_varchar("") + struct.pack("<I", 1)
+def error_token(message, number=50000, severity=16):
+    body = struct.pack("<IBB", number, 1, severity) + us_varchar(message) + b_varchar("sqlserver-standin") + b_varchar("") + struct.pack("<I", 1)
     return b"\xAA" + struct.pack("<H", len(body)) + body
 
 
@@ -222,6 +223,9 @@ class Handler(socketserver.BaseRequestHandler):
                 kind, payload = self.receive()
             if kind != 0x10:
                 return
+            if not self.login_allowed(payload):
+                self.send(0x04, error_token("Login failed", 18456, 14) + done_token(0xFD, DONE_ERROR, 0))
+                return
             self.send(0x04, self.login(payload))
             while True:
                 kind, payload = self.receive()
@@ -246,6 +250,17 @@ class Handler(socketserver.BaseRequestHandler):
             head += struct.pack(">BHH", token, offset + len(body), len(data))
             body += data
         return head + b"\xFF" + body
+
+    def login_allowed(self, payload):
+        """Only a SQL login (no integrated security flag) with the user and password of --login."""
+        if payload[25] & 0x80:
+            return False
+        user_offset, user_chars, password_offset, password_chars = struct.unpack("<HHHH", payload[40:48])
+        user = Reader(payload, user_offset).text(user_chars)
+        # LOGIN7 sends each byte of the password with its nibbles swapped, then XORed with 0xA5.
+        hidden = payload[password_offset:password_offset + 2 * password_chars]
+        password = bytes((((b ^ 0xA5) & 0x0F) << 4) | ((b ^ 0xA5) >> 4) for b in hidden).decode("utf-16-le")
+        return (user, password) == self.server.login
 
     def login(self, payload):
         r = Reader(payload)
@@ -316,11 +331,13 @@ def main():
     parser.add_argument("--port", type=int, default=14330)
     parser.add_argument("--data", required=True, help="folder of the SQLite databases")
     parser.add_argument("--schema", default=os.path.join(here, "..", "001_JalreNia", "db", "schema.sql"))
+    parser.add_argument("--login", default="sa:station", help="the SQL login USER:PASSWORD it accepts")
     args = parser.parse_args()
     if not os.path.exists(os.path.join(args.data, MAIN_DB)):
         create_database(args.data, args.schema)
     server = Server(("127.0.0.1", args.port), Handler)
     server.data_dir = args.data
+    server.login = tuple(args.login.split(":", 1))
     print("sqlserver stand-in on 127.0.0.1:%d, data in %s" % (args.port, args.data), flush=True)
     server.serve_forever()
 

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace JalreNia.Tests
 {
-    /// <summary>The updater's SQL Server calls against the SQL Server stand-in (integrated logins through its Kerberos realm).</summary>
+    /// <summary>The updater's SQL Server calls against the SQL Server stand-in, with the SQL login of init.xml.</summary>
     [Collection("station")]
     public class DatabaseTests
     {

@@ -2197,7 +2197,7 @@ namespace JalreNia
         {
             try
             {
-                SqlConnection jc = new SqlConnection("user id = " + uid + ";password = " + pwd + ";server=" + Srvname + ";Trusted_Connection=yes;database=" + strdatabaseconfig + ";connection timeout=30");
+                SqlConnection jc = new SqlConnection("user id = " + uid + ";password = " + pwd + ";server=" + Srvname + ";database=" + strdatabaseconfig + ";connection timeout=30");
                 jc.Open();
                 string sqlcmd = "if not exists (select column_name from INFORMATION_SCHEMA.columns where table_name = @tableName and column_name = @colum)alter table Flag add UpdatedProgress nvarchar(10)";
                 SqlCommand cmd = new SqlCommand(sqlcmd, jc);
@@ -2218,7 +2218,7 @@ namespace JalreNia
 
         private bool SetFlagUpdatedProgress(string value)
         {
-            SqlConnection sqlcnn = new SqlConnection("user id = " + uid + ";password = " + pwd + ";server=" + Srvname + ";Trusted_Connection=yes;database=" + strDatabase + ";connection timeout=30");
+            SqlConnection sqlcnn = new SqlConnection("user id = " + uid + ";password = " + pwd + ";server=" + Srvname + ";database=" + strDatabase + ";connection timeout=30");
             try
             {
                 sqlcnn.Open();
@@ -2241,7 +2241,7 @@ namespace JalreNia
 
         private string ReadFlagUpdatedProgress()
         {
-            SqlConnection cnn = new SqlConnection(@"user id = " + uid + ";password = " + pwd + ";server=" + Srvname + ";Trusted_Connection=yes;database=" + strDatabase + ";connection timeout=30");
+            SqlConnection cnn = new SqlConnection(@"user id = " + uid + ";password = " + pwd + ";server=" + Srvname + ";database=" + strDatabase + ";connection timeout=30");
             try
             {
                 cnn.Open();

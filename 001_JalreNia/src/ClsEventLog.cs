@@ -90,7 +90,7 @@ namespace JalreNia
         {
             try
             {
-                System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection ("user id = " + strUid + ";password = " + strPwd + ";server=" + strSqlServer + ";Trusted_Connection=yes;database=" + strDatabase + ";connection timeout=30");
+                System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection ("user id = " + strUid + ";password = " + strPwd + ";server=" + strSqlServer + ";database=" + strDatabase + ";connection timeout=30");
                     conn.Open();
                     int currentAYDate = getAydate(DateTime.Now);
 
