@@ -59,9 +59,8 @@ namespace JalreNia
                 {
                 // A message identical to the last one written by this instance is skipped in both
                 // the file and the table.
-                if (prevlog != (Description + Comment))
+                if (prevlog != (Description + ";" + Comment))
                  {
-                prevlog = Description + Comment;  
                     // ReadWrite sharing lets other readers and writers keep the file open while
                     // this appends.
                     using (FileStream fs = new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
@@ -73,6 +72,7 @@ namespace JalreNia
                             fs.Close();
                         }
                     }
+                    prevlog = Description + ";" + Comment;
                    // The row is inserted only after the file line has been written.
                    if(sqlinsert)
                     {
@@ -90,7 +90,8 @@ namespace JalreNia
         {
             try
             {
-                System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection ("user id = " + strUid + ";password = " + strPwd + ";server=" + strSqlServer + ";database=" + strDatabase + ";connection timeout=30");
+                using (System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection ("user id = " + strUid + ";password = " + strPwd + ";server=" + strSqlServer + ";database=" + strDatabase + ";connection timeout=30"))
+                {
                     conn.Open();
                     int currentAYDate = getAydate(DateTime.Now);
 
@@ -102,6 +103,7 @@ namespace JalreNia
                     updatecommand.Parameters.AddWithValue("@AYDate", currentAYDate);
                     updatecommand.ExecuteNonQuery();
                     conn.Close();
+                }
             }
             catch (Exception)
             {

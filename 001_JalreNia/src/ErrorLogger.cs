@@ -45,11 +45,13 @@ namespace JalreNia
                 {
                     // Opened without a share mode, so this append can fail while another writer
                     // holds the file.
-                    FileStream fs = new FileStream(fileName, System.IO.FileMode.Append, FileAccess.Write);
-                    StreamWriter streamWriter = new StreamWriter(fs);
-                    streamWriter.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + ";Log:" + NumberError + " " + Description + ";");
-                    streamWriter.Close();
-                    fs.Close();
+                    using (FileStream fs = new FileStream(fileName, System.IO.FileMode.Append, FileAccess.Write))
+                    {
+                        StreamWriter streamWriter = new StreamWriter(fs);
+                        streamWriter.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + ";Log:" + NumberError + " " + Description + ";");
+                        streamWriter.Close();
+                        fs.Close();
+                    }
                 }
             }
             catch
@@ -60,8 +62,8 @@ namespace JalreNia
         }
 
         /// <summary>
-        /// A call whose Description plus Comment equals the previous call's is skipped, so only
-        /// consecutive repeats are suppressed.
+        /// A call whose Description and Comment equal the previous written call's is skipped, so
+        /// only consecutive repeats are suppressed.
         /// </summary>
         public void WriteEventlog(string Description, string Comment)
         {
@@ -73,14 +75,9 @@ namespace JalreNia
                 }
                 if (System.IO.Directory.Exists(filePath))
                 {
-                    // The two parts are joined with no separator, so "ab"+"c" and "a"+"bc" count
-                    // as the same entry and the second is dropped.
-                    if (previouslog != (Description + Comment))
+                    // The parts are joined as in the line, and recorded only once it is written.
+                    if (previouslog != (Description + "\",\"" + Comment))
                     {
-                        // Recorded before the write, so a line that fails to write is still
-                        // treated as logged and a retry is skipped.
-                        previouslog = Description + Comment;
-
                         // FileShare.ReadWrite lets other readers and writers keep the file open
                         // during the append.
                         using (FileStream fileStream = new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
@@ -90,6 +87,7 @@ namespace JalreNia
                             streamWriter.Close();
                             fileStream.Close();
                         }
+                        previouslog = Description + "\",\"" + Comment;
                     }
                 }
 
@@ -114,10 +112,8 @@ namespace JalreNia
                 {
                     // Same consecutive-repeat rule as the event log, kept separately, so event and
                     // error lines never suppress each other.
-                    if (previouserrorlog != (Subroutine + Description + Source + Comment))
+                    if (previouserrorlog != (Subroutine + "\",\"" + Description + "\",\"" + Source + "\",\"" + Comment))
                     {
-                        previouserrorlog = Subroutine + Description + Source + Comment;
-
                         using (FileStream fileStream = new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                         {
                             StreamWriter streamWriter = new StreamWriter(fileStream);
@@ -125,6 +121,7 @@ namespace JalreNia
                             streamWriter.Close();
                             fileStream.Close();
                         }
+                        previouserrorlog = Subroutine + "\",\"" + Description + "\",\"" + Source + "\",\"" + Comment;
 
                     }
 
