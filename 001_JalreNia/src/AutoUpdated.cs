@@ -1775,6 +1775,7 @@ namespace JalreNia
                     }
                     else
                     {
+                        flag = "97";
                         if (SetFlagUpdatedProgress("97")) { };
                         if (Writetxt(updateprogresstxtpath, "97")) { };
                     }
