@@ -9,6 +9,8 @@ namespace ObveVo
 {
     class Program
     {
+        static Timer timer;
+
         /// <summary>
         /// Starts the countdown that closes the console on its own. Main calls this just before
         /// waiting for a key, so whichever comes first, the key or the timer, ends the program.
@@ -17,7 +19,8 @@ namespace ObveVo
         {
             // The first tick fires after 10000 ms and calls Environment.Exit, which ends the
             // process even while Main is blocked in ReadKey. That gives the ten-second auto close.
-            var timer = new Timer(new TimerCallback(timerC), null, 10000, 10000);
+            // The static field keeps the timer from being collected while Main waits.
+            timer = new Timer(new TimerCallback(timerC), null, 10000, 10000);
 
         }
         void timerC(object state)
@@ -45,24 +48,26 @@ namespace ObveVo
                     // The key is opened writable because DeleteValue needs write access. If the
                     // Run key itself cannot be opened, key is null and this also ends in the outer
                     // catch.
-                    RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                    // When the value is absent, GetValue returns null and ToString throws, so the
-                    // outer catch reports the entry as missing rather than as a failed delete.
-                    string check = key.GetValue("AutoUpdate").ToString();
-                    if (check != null)
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                     {
-                        try
+                        // When the value is absent, GetValue returns null and ToString throws, so the
+                        // outer catch reports the entry as missing rather than as a failed delete.
+                        string check = key.GetValue("AutoUpdate").ToString();
+                        if (check != null)
                         {
-                            key.DeleteValue("AutoUpdate");
-                            Console.ForegroundColor = ConsoleColor.Green;
-                            Console.WriteLine("Delete AutoUpdate Startup Registry Sucess");
-                            Console.ResetColor();
-                        }
-                        catch
-                        {
-                            Console.ForegroundColor = ConsoleColor.Red;
-                            Console.WriteLine("Delete AutoUpdate Startup Registry Fail");
-                            Console.ResetColor();
+                            try
+                            {
+                                key.DeleteValue("AutoUpdate");
+                                Console.ForegroundColor = ConsoleColor.Green;
+                                Console.WriteLine("Delete AutoUpdate Startup Registry Sucess");
+                                Console.ResetColor();
+                            }
+                            catch
+                            {
+                                Console.ForegroundColor = ConsoleColor.Red;
+                                Console.WriteLine("Delete AutoUpdate Startup Registry Fail");
+                                Console.ResetColor();
+                            }
                         }
                     }
                 }
@@ -78,22 +83,24 @@ namespace ObveVo
                 {
                     // The Run key is reopened for each value, so a failure on one value does not
                     // stop the others from being tried.
-                    RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                    string check = key.GetValue("AutoSendMail").ToString();
-                    if (check != null)
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                     {
-                        try
+                        string check = key.GetValue("AutoSendMail").ToString();
+                        if (check != null)
                         {
-                            key.DeleteValue("AutoSendMail");
-                            Console.ForegroundColor = ConsoleColor.Green;
-                            Console.WriteLine("Delete AutoSendMail Startup Registry Sucess");
-                            Console.ResetColor();
-                        }
-                        catch
-                        {
-                            Console.ForegroundColor = ConsoleColor.Red;
-                            Console.WriteLine("Delete AutoSendMail Startup Registry Fail");
-                            Console.ResetColor();
+                            try
+                            {
+                                key.DeleteValue("AutoSendMail");
+                                Console.ForegroundColor = ConsoleColor.Green;
+                                Console.WriteLine("Delete AutoSendMail Startup Registry Sucess");
+                                Console.ResetColor();
+                            }
+                            catch
+                            {
+                                Console.ForegroundColor = ConsoleColor.Red;
+                                Console.WriteLine("Delete AutoSendMail Startup Registry Fail");
+                                Console.ResetColor();
+                            }
                         }
                     }
                 }
@@ -110,22 +117,24 @@ namespace ObveVo
                     // On the machine hive, opening for write needs the elevated rights checked at
                     // the start. A refusal here lands in the outer catch and prints the same "Not
                     // Exist" text as a missing value.
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                    string check = key.GetValue("AutoUpdate").ToString();
-                    if (check != null)
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                     {
-                        try
+                        string check = key.GetValue("AutoUpdate").ToString();
+                        if (check != null)
                         {
-                            key.DeleteValue("AutoUpdate");
-                            Console.ForegroundColor = ConsoleColor.Green;
-                            Console.WriteLine("Delete AutoUpdate Startup Registry Sucess");
-                            Console.ResetColor();
-                        }
-                        catch
-                        {
-                            Console.ForegroundColor = ConsoleColor.Red;
-                            Console.WriteLine("Delete AutoUpdate Startup Registry Fail");
-                            Console.ResetColor();
+                            try
+                            {
+                                key.DeleteValue("AutoUpdate");
+                                Console.ForegroundColor = ConsoleColor.Green;
+                                Console.WriteLine("Delete AutoUpdate Startup Registry Sucess");
+                                Console.ResetColor();
+                            }
+                            catch
+                            {
+                                Console.ForegroundColor = ConsoleColor.Red;
+                                Console.WriteLine("Delete AutoUpdate Startup Registry Fail");
+                                Console.ResetColor();
+                            }
                         }
                     }
                 }
@@ -139,22 +148,24 @@ namespace ObveVo
                
                 try
                 {
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                    string check = key.GetValue("AutoSendMail").ToString();
-                    if (check != null)
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                     {
-                        try
+                        string check = key.GetValue("AutoSendMail").ToString();
+                        if (check != null)
                         {
-                            key.DeleteValue("AutoSendMail");
-                            Console.ForegroundColor = ConsoleColor.Green;
-                            Console.WriteLine("Delete AutoSendMail Startup Registry Sucess");
-                            Console.ResetColor();
-                        }
-                        catch
-                        {
-                            Console.ForegroundColor = ConsoleColor.Red;
-                            Console.WriteLine("Delete AutoSendMail Startup Registry Fail");
-                            Console.ResetColor();
+                            try
+                            {
+                                key.DeleteValue("AutoSendMail");
+                                Console.ForegroundColor = ConsoleColor.Green;
+                                Console.WriteLine("Delete AutoSendMail Startup Registry Sucess");
+                                Console.ResetColor();
+                            }
+                            catch
+                            {
+                                Console.ForegroundColor = ConsoleColor.Red;
+                                Console.WriteLine("Delete AutoSendMail Startup Registry Fail");
+                                Console.ResetColor();
+                            }
                         }
                     }
                 }
@@ -222,20 +233,31 @@ namespace ObveVo
                     Process[] processes = Process.GetProcesses();
                     foreach (var proc in processes)
                     {
-                        // ProcessName has no extension and the test is a substring match, so any
-                        // process whose name contains the text is closed, not just an exact name.
-                        if (proc.ProcessName.Contains(process))
+                        using (proc)
                         {
-                            proc.Kill();
-                            // This waits up to 5000 ms per process so that each one has exited
-                            // before the next is handled. An exception from Kill or the wait ends
-                            // this loop and prints the fail message, and later matches in this
-                            // same loop are skipped.
-                            proc.WaitForExit(5000);
-                            Console.ForegroundColor = ConsoleColor.Green;
-                            Console.WriteLine(process + " Process Kill Sucess");
-                            Console.ResetColor();
-                            check = true;
+                            // ProcessName has no extension and the test is a substring match, so any
+                            // process whose name contains the text is closed, not just an exact name.
+                            if (proc.ProcessName.Contains(process))
+                            {
+                                check = true;
+                                try
+                                {
+                                    proc.Kill();
+                                    // This waits up to 5000 ms per process so that each one has exited
+                                    // before the next is handled. An exception from Kill or the wait
+                                    // prints the fail message for this process, and the loop goes on.
+                                    proc.WaitForExit(5000);
+                                    Console.ForegroundColor = ConsoleColor.Green;
+                                    Console.WriteLine(process + " Process Kill Sucess");
+                                    Console.ResetColor();
+                                }
+                                catch
+                                {
+                                    Console.ForegroundColor = ConsoleColor.Red;
+                                    Console.WriteLine(process + " Process Kill Fail");
+                                    Console.ResetColor();
+                                }
+                            }
                         }
                     }
                     if (!check)
@@ -261,14 +283,26 @@ namespace ObveVo
                     Process[] processes = Process.GetProcesses();
                     foreach (var proc in processes)
                     {
-                        if (proc.ProcessName.Contains(process))
+                        using (proc)
                         {
-                            proc.Kill();
-                            proc.WaitForExit(5000);
-                            Console.ForegroundColor = ConsoleColor.Green;
-                            Console.WriteLine(process + " Process Kill Sucess");
-                            Console.ResetColor();
-                            check = true;
+                            if (proc.ProcessName.Contains(process))
+                            {
+                                check = true;
+                                try
+                                {
+                                    proc.Kill();
+                                    proc.WaitForExit(5000);
+                                    Console.ForegroundColor = ConsoleColor.Green;
+                                    Console.WriteLine(process + " Process Kill Sucess");
+                                    Console.ResetColor();
+                                }
+                                catch
+                                {
+                                    Console.ForegroundColor = ConsoleColor.Red;
+                                    Console.WriteLine(process + " Process Kill Fail");
+                                    Console.ResetColor();
+                                }
+                            }
                         }
                     }
 
@@ -293,14 +327,26 @@ namespace ObveVo
                     Process[] processes = Process.GetProcesses();
                     foreach (var proc in processes)
                     {
-                        if (proc.ProcessName.Contains(process))
+                        using (proc)
                         {
-                            proc.Kill();
-                            proc.WaitForExit(5000);
-                            Console.ForegroundColor = ConsoleColor.Green;
-                            Console.WriteLine(process + " Process Kill Sucess");
-                            Console.ResetColor();
-                            check = true;
+                            if (proc.ProcessName.Contains(process))
+                            {
+                                check = true;
+                                try
+                                {
+                                    proc.Kill();
+                                    proc.WaitForExit(5000);
+                                    Console.ForegroundColor = ConsoleColor.Green;
+                                    Console.WriteLine(process + " Process Kill Sucess");
+                                    Console.ResetColor();
+                                }
+                                catch
+                                {
+                                    Console.ForegroundColor = ConsoleColor.Red;
+                                    Console.WriteLine(process + " Process Kill Fail");
+                                    Console.ResetColor();
+                                }
+                            }
                         }
                     }
 
