@@ -11,7 +11,7 @@ The schemas (MD, CHXD) are SQLite databases attached under those names, in the d
 A new data folder is made from the schema file (CREATE SCHEMA becomes ATTACH; GO ends a batch).
 Only 'TOP n' is rewritten (to LIMIT n); getdate() is registered.
 
-    python3 sqlserver.py --port 14330 --data DIR [--schema 001_JalreNia/db/schema.sql] [--login sa:station]
+    python3 sqlserver.py --port 14330 --data DIR [--schema JalreNia/db/schema.sql] [--login sa:station]
 """
 import argparse
 import datetime
@@ -330,7 +330,7 @@ def main():
     parser = argparse.ArgumentParser(description="TDS stand-in for SQL Server, backed by SQLite")
     parser.add_argument("--port", type=int, default=14330)
     parser.add_argument("--data", required=True, help="folder of the SQLite databases")
-    parser.add_argument("--schema", default=os.path.join(here, "..", "001_JalreNia", "db", "schema.sql"))
+    parser.add_argument("--schema", default=os.path.join(here, "..", "JalreNia", "db", "schema.sql"))
     parser.add_argument("--login", default="sa:station", help="the SQL login USER:PASSWORD it accepts")
     args = parser.parse_args()
     if not os.path.exists(os.path.join(args.data, MAIN_DB)):

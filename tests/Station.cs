@@ -41,8 +41,8 @@ namespace JalreNia.Tests
                 "JalreNia", "GaldevioWebScada", "DB", "KTMS", "GaldevioGateway/TankPumpInventory/Files", "GaldevioGateway/TankPumpInventory/Log" })
                 Directory.CreateDirectory(Path.Combine(Root, "CHXDTCTY", dir));
             File.WriteAllText(Path.Combine(Root, "CHXDTCTY/GaldevioGateway/TankPumpInventory/Log/Eventlog.dat"), "");
-            WriteInit(File.ReadAllText(Path.Combine(Repo, "001_JalreNia/sample/init.txt")).Replace("C:\\CHXDTCTY", Root + "/CHXDTCTY").Replace("tcp|2015|", "tcp|" + Port + "|"));
-            string xml = File.ReadAllText(Path.Combine(Repo, "001_JalreNia/sample/init.xml")).Replace("localhost,14330", "localhost," + SqlPort);
+            WriteInit(File.ReadAllText(Path.Combine(Repo, "JalreNia/sample/init.txt")).Replace("C:\\CHXDTCTY", Root + "/CHXDTCTY").Replace("tcp|2015|", "tcp|" + Port + "|"));
+            string xml = File.ReadAllText(Path.Combine(Repo, "JalreNia/sample/init.xml")).Replace("localhost,14330", "localhost," + SqlPort);
             // The program tests File.Exists("C:\\init.xml"), which sees the file of that literal name,
             // and reads it through MONO_IOMAP as C:/init.xml: the first is a link to the second.
             Directory.CreateDirectory("C:");
@@ -174,7 +174,7 @@ namespace JalreNia.Tests
         static string FindRepo()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "001_JalreNia"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            while (!Directory.Exists(Path.Combine(dir, "JalreNia"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             return dir;
         }
     }

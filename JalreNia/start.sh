@@ -5,13 +5,13 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 st="$root/station"
-dotnet build "$root/001_JalreNia/JalreNia.csproj" -nologo -v q
+dotnet build "$root/JalreNia/JalreNia.csproj" -nologo -v q
 mkdir -p "$st/app" "$st/C:"
-cp -r "$root/001_JalreNia/bin/Debug/net48/." "$st/app/"
+cp -r "$root/JalreNia/bin/Debug/net48/." "$st/app/"
 # Mono maps C:\ nowhere: the station's folder stands in for it (an init.txt already there stays).
-[ -f "$st/app/init.txt" ] || sed "s#C:\\\\CHXDTCTY#$st/CHXDTCTY#g" "$root/001_JalreNia/sample/init.txt" > "$st/app/init.txt"
+[ -f "$st/app/init.txt" ] || sed "s#C:\\\\CHXDTCTY#$st/CHXDTCTY#g" "$root/JalreNia/sample/init.txt" > "$st/app/init.txt"
 # C:\init.xml: File.Exists sees the file of that literal name, MONO_IOMAP reads C:/init.xml.
-cp "$root/001_JalreNia/sample/init.xml" "$st/C:\\init.xml"
+cp "$root/JalreNia/sample/init.xml" "$st/C:\\init.xml"
 ln -sf "../C:\\init.xml" "$st/C:/init.xml"
 for d in Download Handle Unzip Galdevio/Log AutoSendMail SQLScript TankService PumpService JalreNia \
          GaldevioWebScada DB KTMS GaldevioGateway/TankPumpInventory/Files GaldevioGateway/TankPumpInventory/Log; do
