@@ -31,6 +31,7 @@ namespace JalreNia.Tests
         public readonly int Port = FreePort();
         public readonly string SqlPort = Environment.GetEnvironmentVariable("SQL_STANDIN_PORT");
         public AutoUpdated Form;
+        SynchronizationContext uiContext;
         readonly bool hadLog = Directory.Exists(Application.StartupPath + "/Log");
 
         public Station()
@@ -56,7 +57,7 @@ namespace JalreNia.Tests
             var ui = new Thread(() =>
             {
                 Form = new AutoUpdated();
-                Form.HandleCreated += (s, e) => ready.Set();
+                Form.HandleCreated += (s, e) => { uiContext = SynchronizationContext.Current; ready.Set(); };
                 Application.Run(Form);
             });
             ui.SetApartmentState(ApartmentState.STA);
@@ -70,9 +71,11 @@ namespace JalreNia.Tests
 
         public void WriteInit(string text) { File.WriteAllText(InitTxt, text); }
 
-        public T Ui<T>(Func<T> f) { return (T)Form.Invoke(f); }
+        // Through the UI thread's context, not the form: the form's handle is made anew while it
+        // goes to or comes back from the tray, and Invoke refuses a form without one.
+        public T Ui<T>(Func<T> f) { T result = default(T); uiContext.Send(_ => result = f(), null); return result; }
 
-        public void Ui(Action f) { Form.Invoke(f); }
+        public void Ui(Action f) { uiContext.Send(_ => f(), null); }
 
         public object Field(string name) { return Ui(() => typeof(AutoUpdated).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form)); }
 
