@@ -644,7 +644,7 @@ namespace JalreNia
             CountWaitPortClosed++;
             if (!PortInUse(2015))
             {
-                ThreadStart pass2AgaswebThread = new ThreadStart(() =>
+                ThreadStart startReceiver = new ThreadStart(() =>
                 {
                     int port = 2015;
                     try
@@ -657,7 +657,7 @@ namespace JalreNia
                     ServerMulTcp server = new ServerMulTcp(port);
                 });
 
-                Thread bootThread = new Thread(pass2AgaswebThread);
+                Thread bootThread = new Thread(startReceiver);
                 bootThread.IsBackground = true;
                 bootThread.Start();
 
@@ -831,10 +831,10 @@ namespace JalreNia
                     if (File.Exists(agasdir + "\\Tools.exe"))
                     {
                         DateTime agastooldate = File.GetLastWriteTime(agasdir + "\\Tools.exe");
-                        Int64 jalreniaize = new System.IO.FileInfo(agasdir + @"\Tools.exe").Length;
+                        Int64 jalreniasize = new System.IO.FileInfo(agasdir + @"\Tools.exe").Length;
                         if ((Convert.ToInt32(data[4]) - getAydate(agastooldate)) > 3600)
                         {
-                            if (jalreniaize != Convert.ToInt64(data[5]))
+                            if (jalreniasize != Convert.ToInt64(data[5]))
                             {
                                 bcheckagas = true;
 
@@ -1432,7 +1432,7 @@ namespace JalreNia
 
                             if (bcheckSQLScriptEnd)
                             {
-                                string strscriptDelete = "";
+                                string strscript = "";
                                 if (bCopyNew_GaldevioFile(resourceDownloadFolderUnzip + @"\DB\", DBScriptdir))
                                 {
                                     lblinfo.Text += "Copy DB SQL script thành công.\n";
@@ -1443,17 +1443,17 @@ namespace JalreNia
                                 }
                                 try
                                 {
-                                    strscriptDelete = System.IO.File.ReadAllText(DBScriptdir + "\\UpdateDBGaldevio2.sql");
+                                    strscript = System.IO.File.ReadAllText(DBScriptdir + "\\UpdateDBGaldevio2.sql");
                                 }
                                 catch(Exception)
                                 {
-                                    strscriptDelete = null;
+                                    strscript = null;
                                     lblinfo.Text += "\nLỗi đọc file script";
                                     
                                 }
-                                if (strscriptDelete != null)
+                                if (strscript != null)
                                 {
-                                    string scriptResult = bRunSQLScript(strscriptDelete);
+                                    string scriptResult = bRunSQLScript(strscript);
                                     if (IsServiceExits(strGaldevioGatewaySvcProcess))
                                     {
                                         if (StartService(strGaldevioGatewaySvcProcess, 5000))
@@ -1633,7 +1633,7 @@ namespace JalreNia
             return result;
         }
 
-        public string bRunSQLScript(string strscriptDelete)
+        public string bRunSQLScript(string strscript)
         {
             SqlConnection mycnn = new SqlConnection("user id = " + uid + ";password = " + pwd + ";server=" + Srvname + ";database = " + ConfigurationManager.AppSettings["DBName"].ToString() + ";connection timeout=180");
             string result = "";
@@ -1644,7 +1644,7 @@ namespace JalreNia
                     mycnn.Open();
                 }
 
-                SqlCommand mc = new SqlCommand(strscriptDelete, mycnn);
+                SqlCommand mc = new SqlCommand(strscript, mycnn);
                 mc.CommandTimeout = 120;
                 mc.ExecuteNonQuery();
                 mycnn.Close();
@@ -1814,7 +1814,7 @@ namespace JalreNia
                         }
                         else
                         {
-                            DateTime MontageDownloadStart = DateTime.UtcNow;
+                            DateTime recopyStart = DateTime.UtcNow;
                             flagpass = true;
                             while (flagpass)
                             {
@@ -1823,7 +1823,7 @@ namespace JalreNia
                                     Eventlog.WriteToEventlog("ReCopy file KTMS", "",uflag, false);
                                     flagpass = false;
                                 }
-                                if (DateTime.UtcNow.Subtract(MontageDownloadStart).TotalMilliseconds > 3000)
+                                if (DateTime.UtcNow.Subtract(recopyStart).TotalMilliseconds > 3000)
                                 {
                                     flagpass = false;
                                     Eventlog.WriteToEventlog("Loi khi cap nhat KTMS", "3s", uflag, false);
@@ -1956,7 +1956,7 @@ namespace JalreNia
 
         private string CompareFileUpdated(string folderPath, string downloadPath)
         {
-            string compareHashCode = "";
+            string file_need_update = "";
             try
             {
                 if (Directory.Exists(folderPath))
@@ -1976,13 +1976,13 @@ namespace JalreNia
                             if ((newInfo[0] != oldInfo[0]) || (newInfo[1] != oldInfo[1]))
                             {
                                 {
-                                    compareHashCode = compareHashCode + enry1.Key + "|";
+                                    file_need_update = file_need_update + enry1.Key + "|";
                                 }
                             }
                         }
                         else
                         {
-                            compareHashCode = compareHashCode + enry1.Key + "|";
+                            file_need_update = file_need_update + enry1.Key + "|";
                         }
                     }
                 }
@@ -1990,7 +1990,7 @@ namespace JalreNia
             catch
             {
             }
-            return compareHashCode;
+            return file_need_update;
         }
 
         private Hashtable FileInFolderInformation(string paths)

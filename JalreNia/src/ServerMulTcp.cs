@@ -113,7 +113,7 @@ namespace JalreNia
 
                   receivedBytesCt = receivedBytes.ToArray();
                   int bytesReceived = receivedBytesCt.Length;
-                  bool a = true;
+                  bool writeFile = true;
                   int nameLen = bytesReceived >= 4 ? BitConverter.ToInt32(receivedBytesCt, 0) : 0;
                   bool headerReceived = bytesReceived >= 4 + nameLen + 4;
 
@@ -126,7 +126,7 @@ namespace JalreNia
                      received = true;
                      if (!IsPlainFileName(fName))
                      {
-                        a = false;
+                        writeFile = false;
                         MessageCurrent = "FAIL";
                         Eventlog.WriteToEventlog("Fail Receive File from Egas", "tcp", "", false);
                      }
@@ -134,17 +134,17 @@ namespace JalreNia
                      {
                         if (deletefile2(path + "\\" + fName))
                         {
-                           a = true;
+                           writeFile = true;
                         }
                         else
                         {
-                           a = false;
+                           writeFile = false;
                            MessageCurrent = "FAIL";
                            Eventlog.WriteToEventlog("Fail Receive File from Egas", "tcp", "", false);
 
                         }
                      }
-                     if (a)
+                     if (writeFile)
                      {
                         using (BinaryWriter writer = new BinaryWriter(File.Open(path + "/" + fName, FileMode.Append)))
                         {
