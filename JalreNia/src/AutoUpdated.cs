@@ -369,8 +369,7 @@ namespace JalreNia
                                         }
                                         else
                                         {
-                                            string updatelist = ";";
-                                            updatelist = (gatewayChanged ? "GaldevioGatewayService;" : "") + (tankChanged ? "TankService;" : "") + (pumpChanged ? "PumpService;" : "") + (webScadaChanged ? "GaldevioWebScada;" : "") + (sqlScriptChanged ? "SQLScript" : "") + (toolsChanged ? "JalreNia" : "");
+                                            string updatelist = (gatewayChanged ? "GaldevioGatewayService;" : "") + (tankChanged ? "TankService;" : "") + (pumpChanged ? "PumpService;" : "") + (webScadaChanged ? "GaldevioWebScada;" : "") + (sqlScriptChanged ? "SQLScript" : "") + (toolsChanged ? "JalreNia" : "");
                                             Eventlog.WriteToEventlog("Co file cap nhat Galdevio moi;" + updatelist, "", "4002", true);
                                             lblinfo.Text = "Có bản cập nhật Galdevio mới \nThông báo cập nhật đến người dùng!\nCác bản cập nhật bao gồm:" + updatelist;
 
@@ -1969,10 +1968,8 @@ namespace JalreNia
 
                         if (table.ContainsKey(enry1.Key))
                         {
-                            string[] newInfo = new string[2];
-                            string[] oldInfo = new string[2];
-                            newInfo = (enry1.Value.ToString().Split('|'));
-                            oldInfo = (table[enry1.Key].ToString().Split('|'));
+                            string[] newInfo = enry1.Value.ToString().Split('|');
+                            string[] oldInfo = table[enry1.Key].ToString().Split('|');
                             if ((newInfo[0] != oldInfo[0]) || (newInfo[1] != oldInfo[1]))
                             {
                                 {
@@ -2365,9 +2362,9 @@ namespace JalreNia
                             if (delefileinfolder(resourceDownloadFolder))
                             {
                             }
-                            Eventlog.WriteToEventlog("Downloading file " + info[0].ToString() + info[1].ToString(), "",uflag, false);
-                            lblinfo.Text = "Downloading file " + info[0].ToString() + info[1].ToString();
-                            filenamedownload = downloadfile(info[0].ToString(), info[1].ToString(), resourceDownloadFolder);
+                            Eventlog.WriteToEventlog("Downloading file " + info[0] + info[1], "",uflag, false);
+                            lblinfo.Text = "Downloading file " + info[0] + info[1];
+                            filenamedownload = downloadfile(info[0], info[1], resourceDownloadFolder);
 
                         }
                     }
@@ -2378,8 +2375,8 @@ namespace JalreNia
                     {
                         if (filenamedownload == info[1])
                         {
-                            Eventlog.WriteToEventlog("Downloaded file " + info[1].ToString(), " done ", uflag, false);
-                            lblinfo.Text = "Downloaded file " + info[1].ToString() + " done ";
+                            Eventlog.WriteToEventlog("Downloaded file " + info[1], " done ", uflag, false);
+                            lblinfo.Text = "Downloaded file " + info[1] + " done ";
                             if (File.Exists(resourceDownloadFolder + "\\" + info[1]))
                             {
                                 if (!Directory.Exists(resourceDownloadFolderUnzip)) Directory.CreateDirectory(resourceDownloadFolderUnzip);
