@@ -15,7 +15,7 @@ namespace ObveVo
         /// Starts the countdown that closes the console on its own. Main calls this just before
         /// waiting for a key, so whichever comes first, the key or the timer, ends the program.
         /// </summary>
-        public void Play()
+        public void StartAutoClose()
         {
             // The first tick fires after 10000 ms and calls Environment.Exit, which ends the
             // process even while Main is blocked in ReadKey. That gives the ten-second auto close.
@@ -41,7 +41,7 @@ namespace ObveVo
             // Without the role, the program only prints a notice and waits for a key.
             if (isAdministrator)
             {
-                Program play = new Program();
+                Program program = new Program();
                 Console.WriteLine("Delete Startup From HKEY_CURRENT_USER Registry Start:");
                 try
                 {
@@ -364,9 +364,9 @@ namespace ObveVo
                     Console.ResetColor();
                 }
                 Console.WriteLine("Nhan phim bat ky de thoat hoa chuong trinh tu dong tat sau 10s");
-                // Play must be called before ReadKey, because ReadKey blocks Main and any code
-                // after it would never start the timer.
-                play.Play();
+                // StartAutoClose must be called before ReadKey, because ReadKey blocks Main and any
+                // code after it would never start the timer.
+                program.StartAutoClose();
                 System.Console.ReadKey();
             }
             else 
